@@ -39,6 +39,11 @@ namespace WFA
       this.uri = uriVariable;
     }
 
+    public String getUri()
+    {
+      return uri;
+    }
+
     public void PostXml(String url, String xml)
     {
       sendRequest(url, xml, "Post");
