@@ -106,13 +106,13 @@ namespace WFA
             // The folder is relative to the current directory, so the reader cmdlet must run from
             // the same directory to find the file.
             string analyticsFolder = Directory.GetCurrentDirectory() +
-                                     @"\workflow_data\";
+                                     Path.DirectorySeparatorChar + "workflow_data" + Path.DirectorySeparatorChar;
             if (!Directory.Exists(analyticsFolder))
             {
                 Directory.CreateDirectory(analyticsFolder);
             }
 
-            // One file per job, e.g. job id 42 gives workflow_data\42.xml under the current
+            // One file per job, e.g. job id 42 gives workflow_data/42.xml under the current
             // directory.
             string csvFile = analyticsFolder + jobId + ".xml";
 

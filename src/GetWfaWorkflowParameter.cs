@@ -43,7 +43,7 @@ namespace WFA
                 return null;  // We're probably in the test environment
             }
             string analyticsFolder = Directory.GetCurrentDirectory() +
-                                     @"\workflow_data\";
+                                     Path.DirectorySeparatorChar + "workflow_data" + Path.DirectorySeparatorChar;
 
             string csvFile = analyticsFolder + jobId + ".xml";
             // A missing cache file throws here, before any name lookup.

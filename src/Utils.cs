@@ -119,12 +119,13 @@ namespace WFA
       request.ContentType = "application/xml";
       string headerData = Convert.ToBase64String(System.Text.Encoding.Default.GetBytes("USERNAME:PASSWORD"));
       request.Headers["Authorization"] = "Basic " + headerData;
-      // The response is never read or checked, so a rejected PUT or POST only shows up if
-      // GetRequestStream itself throws.
+      // The request is sent only when its response is fetched; the response is closed unread,
+      // and a rejected PUT or POST throws there.
       using (var stream = request.GetRequestStream())
       {
         stream.Write(xmlBytes, 0, xmlBytes.Length);
       }
+      request.GetResponse().Close();
     }
 
 
