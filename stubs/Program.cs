@@ -33,12 +33,12 @@ workflow.MapGet("/rest/{**path}", (string path, HttpRequest request) =>
     {
         return Results.NotFound();
     }
+    string server = "http://" + request.Host + "/";
+    string jobUrl = server + "jobs/" + (string)job.Element("jobId") + "/";
+    XElement Action(string rel, string href) => new XElement("action", new XAttribute("rel", rel), new XAttribute("href", href));
     XElement answer = new XElement(job);
-    string jobUrl = "http://" + request.Host + "/jobs/" + (string)job.Element("jobId") + "/";
-    answer.Add(new XElement("action", new XAttribute("rel", "credentials"), new XAttribute("href", "http://" + request.Host + "/credentials")),
-        new XElement("action", new XAttribute("rel", "globalconfig"), new XAttribute("href", "http://" + request.Host + "/globalconfig")),
-        new XElement("action", new XAttribute("rel", "updateprogress"), new XAttribute("href", jobUrl + "updateprogress")),
-        new XElement("action", new XAttribute("rel", "returnparameter"), new XAttribute("href", jobUrl + "returnparameter")));
+    answer.Add(Action("credentials", server + "credentials"), Action("globalconfig", server + "globalconfig"),
+        Action("updateprogress", jobUrl + "updateprogress"), Action("returnparameter", jobUrl + "returnparameter"));
     return Xml(answer);
 });
 workflow.MapGet("/credentials", (string hostId) =>
@@ -58,17 +58,25 @@ workflow.MapPut("/jobs/{id}/updateprogress", async (string id, HttpRequest reque
     XElement progress = await XElement.LoadAsync(request.Body, LoadOptions.None, default);
     Console.WriteLine("PUT progress job " + id + ": " + progress.ToString(SaveOptions.DisableFormatting));
     XElement job = Job(id);
-    job?.Element("progress")?.Remove();
-    job?.Add(progress);
-    return job == null ? Results.NotFound() : Results.Ok();
+    if (job == null)
+    {
+        return Results.NotFound();
+    }
+    job.Element("progress")?.Remove();
+    job.Add(progress);
+    return Results.Ok();
 });
 workflow.MapPost("/jobs/{id}/returnparameter", async (string id, HttpRequest request) =>
 {
     XElement parameter = await XElement.LoadAsync(request.Body, LoadOptions.None, default);
     Console.WriteLine("POST returnParameter job " + id + ": " + parameter.ToString(SaveOptions.DisableFormatting));
     XElement job = Job(id);
-    job?.Add(parameter);
-    return job == null ? Results.NotFound() : Results.Ok();
+    if (job == null)
+    {
+        return Results.NotFound();
+    }
+    job.Add(parameter);
+    return Results.Ok();
 });
 
 app.UseWhen(context => context.Connection.LocalPort == 8143,
