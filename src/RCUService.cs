@@ -85,14 +85,14 @@ namespace WFA
 
     protected override void ProcessRecord()
     {
-      hanlde();
+      handle();
     }
 
     /// <summary>
     /// Builds one clone request: a single new VM from the GoldVm template in the Datac datacenter,
     /// with every template file placed on Datastore through the Filer controller.
     /// </summary>
-    private void hanlde()
+    private void handle()
     {
       using (ApiImplService service = new ApiImplService())
       {
@@ -114,11 +114,11 @@ namespace WFA
         csEntry.value = vmSpec;
 
         // The array holds exactly one entry keyed by VmName, so each call creates one clone.
-        cloneSpecEntry[] vmtemp = new cloneSpecEntry[1];
-        vmtemp[0] = csEntry;
+        cloneSpecEntry[] clones = new cloneSpecEntry[1];
+        clones[0] = csEntry;
 
         cloneSpec cSpec = new cloneSpec();
-        cSpec.clones = vmtemp;
+        cSpec.clones = clones;
 
         cSpec.containerMoref = service.getMoref(datac, "Datacenter", request);
 
@@ -129,23 +129,23 @@ namespace WFA
 
         vmFileSpec[] vmFiles = service.getVmFiles(templateId, request);
 
-        controllerSpec cs = new controllerSpec();
-        cs.ipAddress = filer;
-        cs.username = "root";
-        cs.password = "PASSWORD";
-        cs.ssl = true;
+        controllerSpec controller = new controllerSpec();
+        controller.ipAddress = filer;
+        controller.username = "root";
+        controller.password = "PASSWORD";
+        controller.ssl = true;
         // The vfiler context is set only when VFiler is given; otherwise the controller is used
         // without one.
         if (vFiler != null)
         {
-          cs.vfilerContext = vFiler;
+          controller.vfilerContext = vFiler;
         }
 
         vmFileSpec[] destFiles = new vmFileSpec[vmFiles.Length];
         for (int i = 0; i < vmFiles.Length; i++)
         {
           datastoreSpec datastoreSpec = new datastoreSpec();
-          datastoreSpec.controller = cs;
+          datastoreSpec.controller = controller;
           // The datastore reference is the same on every pass, so the lookup could run once before
           // the loop; all files go to that one datastore.
           datastoreSpec.mor = service.getMoref(datastore, "Datastore", request);
