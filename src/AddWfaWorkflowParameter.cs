@@ -105,32 +105,32 @@ namespace WFA
             }
             // The folder is relative to the current directory, so the reader cmdlet must run from
             // the same directory to find the file.
-            string analyticsFolder = Directory.GetCurrentDirectory() +
-                                     Path.DirectorySeparatorChar + "workflow_data" + Path.DirectorySeparatorChar;
-            if (!Directory.Exists(analyticsFolder))
+            string workflowDataFolder = Directory.GetCurrentDirectory() +
+                                        Path.DirectorySeparatorChar + "workflow_data" + Path.DirectorySeparatorChar;
+            if (!Directory.Exists(workflowDataFolder))
             {
-                Directory.CreateDirectory(analyticsFolder);
+                Directory.CreateDirectory(workflowDataFolder);
             }
 
             // One file per job, e.g. job id 42 gives workflow_data/42.xml under the current
             // directory.
-            string csvFile = analyticsFolder + jobId + ".xml";
+            string cacheFile = workflowDataFolder + jobId + ".xml";
 
             XElement parameterXml = new XElement("parameter",
                        new XElement("name", parameterName),
                        new XElement("value", parameterValue)
             );
 
-            if (File.Exists(csvFile))
+            if (File.Exists(cacheFile))
             {
-                XDocument xDoc = XDocument.Load(csvFile);
+                XDocument xDoc = XDocument.Load(cacheFile);
                 bool alreadyPresent = false;
                 // Every parameter element with a matching name is updated, so duplicates already
                 // in the file all receive the new value.
                 foreach (XElement el in xDoc.Root.Descendants("parameter"))
                 {
                     // An element without a name child throws here and stops the save.
-                    if ((string)el.Element("name").Value == parameterName)
+                    if (el.Element("name").Value == parameterName)
                     {
                         el.Element("value").ReplaceWith(new XElement("value", parameterValue));
                         alreadyPresent = true;
@@ -140,7 +140,7 @@ namespace WFA
                 {
                     xDoc.Element("parameters").Add(parameterXml);
                 }
-                xDoc.Save(csvFile);
+                xDoc.Save(cacheFile);
             }
             else
             {
@@ -148,7 +148,7 @@ namespace WFA
                 // it adds to that element.
                 XElement parametersXml = new XElement("parameters");
                 parametersXml.Add(parameterXml);
-                parametersXml.Save(csvFile);
+                parametersXml.Save(cacheFile);
             }
 
         }

@@ -42,17 +42,17 @@ namespace WFA
                 // Without a job id, the cmdlet writes null instead of raising an error.
                 return null;  // We're probably in the test environment
             }
-            string analyticsFolder = Directory.GetCurrentDirectory() +
-                                     Path.DirectorySeparatorChar + "workflow_data" + Path.DirectorySeparatorChar;
+            string workflowDataFolder = Directory.GetCurrentDirectory() +
+                                        Path.DirectorySeparatorChar + "workflow_data" + Path.DirectorySeparatorChar;
 
-            string csvFile = analyticsFolder + jobId + ".xml";
+            string cacheFile = workflowDataFolder + jobId + ".xml";
             // A missing cache file throws here, before any name lookup.
-            XDocument xDoc = XDocument.Load(csvFile);
+            XDocument xDoc = XDocument.Load(cacheFile);
 
             // The first match in document order wins.
             foreach (XElement el in xDoc.Root.Descendants("parameter"))
             {
-                if ((string)el.Element("name").Value == parameterName)
+                if (el.Element("name").Value == parameterName)
                 {
                     return el.Element("value").Value;
                 }
