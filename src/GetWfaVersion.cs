@@ -40,14 +40,14 @@ namespace WFA
             XElement version = element.Element("wfa-software-version");
             // The short form is major.minor.maintenance, e.g. 4.2.0; any missing element throws a
             // NullReferenceException.
-            string wfaVersionSrc = version.Element("majorVersion").Value + "." + version.Element("minorVersion").Value + "." + version.Element("maintenanceVersion").Value;
+            string wfaVersion = version.Element("majorVersion").Value + "." + version.Element("minorVersion").Value + "." + version.Element("maintenanceVersion").Value;
             if (full)
             {
                 // With -Full, two more parts are appended, e.g. 4.2.0.1.7.
-                wfaVersionSrc = wfaVersionSrc + "." + version.Element("configurationVersion").Value + "." + version.Element("contentVersion").Value;
+                wfaVersion = wfaVersion + "." + version.Element("configurationVersion").Value + "." + version.Element("contentVersion").Value;
             }
 
-            WriteObject(wfaVersionSrc);
+            WriteObject(wfaVersion);
 
         }
     }
