@@ -32,8 +32,7 @@ namespace WFA
       if (cred == null) {
         WriteObject(null);
         return; }
-      PSCredential psCred = createPSCredential(cred.userName, cred.password);
-      WriteObject(psCred);
+      WriteObject(createPSCredential(cred.userName, cred.password));
     }
 
     private UserPassword findCredentials(String host)
@@ -60,9 +59,7 @@ namespace WFA
         return null;
       }
 
-      String user = userNameElement.Value;
-      String password = passwordElement.Value;
-      return new UserPassword(user, password);
+      return new UserPassword(userNameElement.Value, passwordElement.Value);
     }
 
     private PSCredential createPSCredential(String user, String password)
@@ -76,8 +73,7 @@ namespace WFA
       else{
         securePassword = toSecureString(password);
       }
-      PSCredential psCred = new PSCredential(user, securePassword);
-      return psCred;
+      return new PSCredential(user, securePassword);
     }
 
     private SecureString toSecureString(String input)

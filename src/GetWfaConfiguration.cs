@@ -23,8 +23,7 @@ namespace WFA
 
         protected override void ProcessRecord()
         {
-            string value = getConfigValue(configKey);
-            WriteObject(value);
+            WriteObject(getConfigValue(configKey));
         }
 
         /**

@@ -39,8 +39,7 @@ namespace WFA
                 return;
             }
 
-            PSCredential psc = createPSCredential(credential.userName, credential.password);
-            WriteObject(psc);
+            WriteObject(createPSCredential(credential.userName, credential.password));
         }
 
         /**
@@ -76,25 +75,22 @@ namespace WFA
             {
                 return null;
             }
-            string username = userName.Value;
-            string passwd = password.Value;
-            return new UserPassword(username, passwd);
+            return new UserPassword(userName.Value, password.Value);
         }
 
         private PSCredential createPSCredential(string user, string password)
         {
-            SecureString ss;
+            SecureString securePassword;
             // A null password becomes an empty SecureString, so a PSCredential is still built.
             if (password == null)
             {
-                ss = new SecureString();
+                securePassword = new SecureString();
             }
             else
             {
-                ss = toSecureString(password);
+                securePassword = toSecureString(password);
             }
-            PSCredential psc = new PSCredential(user, ss);
-            return psc;
+            return new PSCredential(user, securePassword);
         }
 
         private SecureString toSecureString(string input)

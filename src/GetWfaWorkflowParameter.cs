@@ -25,8 +25,7 @@ namespace WFA
 
         protected override void ProcessRecord()
         {
-            string value =getParameterValue(name);
-            WriteObject(value);
+            WriteObject(getParameterValue(name));
         }
 
         private string getParameterValue(string parameterName)
